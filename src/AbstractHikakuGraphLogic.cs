@@ -135,7 +135,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlBook);
+                        if (Marshal.IsComObject(xlBook)) Marshal.ReleaseComObject(xlBook);
                     }
                 }
                 if (xlBooks != null)
@@ -150,7 +150,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlBooks);
+                        if (Marshal.IsComObject(xlBooks)) Marshal.ReleaseComObject(xlBooks);
                     }
                 }
                 if (xlApp != null)
@@ -165,7 +165,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlApp);
+                        if (Marshal.IsComObject(xlApp)) Marshal.ReleaseComObject(xlApp);
                     }
                 }
             }

@@ -147,7 +147,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlBook);
+                        if (Marshal.IsComObject(xlBook)) Marshal.ReleaseComObject(xlBook);
                     }
                 }
                 if (xlBooks != null)
@@ -162,7 +162,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlBooks);
+                        if (Marshal.IsComObject(xlBooks)) Marshal.ReleaseComObject(xlBooks);
                     }
                 }
                 if (xlApp != null)
@@ -177,7 +177,7 @@ namespace torrelio
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(xlApp);
+                        if (Marshal.IsComObject(xlApp)) Marshal.ReleaseComObject(xlApp);
                     }
                 }
             }
