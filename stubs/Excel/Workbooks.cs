@@ -194,16 +194,11 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        internal ExcelRange cells
-        {
-            get { return worksheet.sheet.Cells[row, column, lastRow, lastColumn]; }
-        }
-
         /// <summary>The first cell's value: a number as a double, an empty cell as null.</summary>
         public object Value
         {
             get { return worksheet.sheet.Cells[row, column].Value; }
-            set { cells.Value = value; }
+            set { worksheet.sheet.Cells[row, column, lastRow, lastColumn].Value = value; }
         }
 
         /// <summary>Points from the sheet's left edge to the range.</summary>
