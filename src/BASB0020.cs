@@ -12,7 +12,16 @@ namespace torrelio
     {
         public void save(String sFilename)
         {
-            saveGraph(sFilename);
+            try
+            {
+                saveGraph(sFilename);
+            }
+            finally
+            {
+                // saveGraph のシート・セル範囲・グラフのCOMオブジェクトを解放し、Quit後のExcelプロセスを終了させる
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
         }
 
         /// <summary>
