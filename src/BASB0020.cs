@@ -74,13 +74,13 @@ namespace torrelio
                 //<団体区分マスタ>と各集計項目(cnt64までその団体区分に該当する該当数を格納している想定)
 
                 //集計項目数
-                string sTempCellString = getExcelCellString(xlSheet, 2, 11);    //集計項目助成連携区分１
-                string sTempCellString2 = getExcelCellString(xlSheet, 3, 11);   //同
-                // x is the first data row; the chart source begins one row above it at x-1 so that
-                // row serves as the header.
-                int x = int.Parse(getExcelCellString(xlSheet, 2, 4));     //開始行位置 //なぜかグローバルに置けない
-                int tblUehaba = x;
-                int startCol = int.Parse(getExcelCellString(xlSheet, 2, 5));     //終端判定列位置
+                string itemTitle = getExcelCellString(xlSheet, 2, 11);    //集計項目助成連携区分１
+                string item2Title = getExcelCellString(xlSheet, 3, 11);   //同
+                // dataStartRow is the first data row; the chart source begins one row above it at
+                // dataStartRow-1 so that row serves as the header.
+                int dataStartRow = int.Parse(getExcelCellString(xlSheet, 2, 4));     //開始行位置 //なぜかグローバルに置けない
+                int dataEndRow = dataStartRow;
+                int endCheckCol = int.Parse(getExcelCellString(xlSheet, 2, 5));     //終端判定列位置
 
                 //項目のデータの開始列終了列
                 //１項目目
@@ -89,18 +89,18 @@ namespace torrelio
                 //２項目目(もしあれば)
                 int item2DataStartCol = 0;
                 int item2DataEndCol = 0;
-                if (!String.IsNullOrEmpty(sTempCellString2))
+                if (!String.IsNullOrEmpty(item2Title))
                 {
                     item2DataStartCol = int.Parse(getExcelCellString(xlSheet, 3, 6));
                     item2DataEndCol = int.Parse(getExcelCellString(xlSheet, 3, 7));
                 }
 
                 //最終行（グラフにする場合は空白行定義はしていない）
-                for (int i = x + 1; i < 1000000; i++)
+                for (int i = dataStartRow + 1; i < 1000000; i++)
                 {
-                    if (String.IsNullOrEmpty(getExcelCellString(xlSheet, i, startCol)))
+                    if (String.IsNullOrEmpty(getExcelCellString(xlSheet, i, endCheckCol)))
                     {
-                        tblUehaba = i - 1;
+                        dataEndRow = i - 1;
                         break;
                     }
                 }
@@ -121,13 +121,13 @@ namespace torrelio
                         break;
                     }
                 }
-                setGraphPie(xlSheet, graphRow, x, tblUehaba, itemDataStartCol, itemDataEndCol, sTempCellString);
+                setGraphPie(xlSheet, graphRow, dataStartRow, dataEndRow, itemDataStartCol, itemDataEndCol, itemTitle);
                 //もし２項目目が定義されていれば
-                if (!String.IsNullOrEmpty(sTempCellString2)) //指定列が空白かnullなら空判定
+                if (!String.IsNullOrEmpty(item2Title)) //指定列が空白かnullなら空判定
                 {
                     // Each pie is 240 points high; 19 rows below the first is meant to clear it at
                     // the sheet's row height, so changing row heights can make the charts overlap.
-                    setGraphPie(xlSheet, graphRow + 19, x, tblUehaba, item2DataStartCol, item2DataEndCol, sTempCellString2);
+                    setGraphPie(xlSheet, graphRow + 19, dataStartRow, dataEndRow, item2DataStartCol, item2DataEndCol, item2Title);
                 }
                 // Rows 1-10 are shrunk here, covering the settings in rows 2 and 3.
                 for (int i = 1; i <= 10; i++)
