@@ -239,7 +239,7 @@ namespace torrelio
             // borders read as gaps between slices.
             Excel.Series ser = (Excel.Series)chart.SeriesCollection(1);
             ser.Format.Line.ForeColor.ObjectThemeColor = Office.MsoThemeColorIndex.msoThemeColorBackground1;
-            ser.Format.Line.Weight = (Single)1.5;
+            ser.Format.Line.Weight = 1.5f;
 
             #endregion
             #region //データラベル（値）表示設定
